@@ -1,0 +1,85 @@
+using System;
+
+using TestDriven.TestRunner.Framework;
+
+namespace SilverlightExecute.TestRunner {
+    /// <summary>
+    /// Encodes a summary as one line so it survives line-by-line reading of stderr, e.g.
+    /// "TestResultSummary?Name=T1&amp;IsSuccess=True&amp;IsFailure=False&amp;IsExecuted=True".
+    /// </summary>
+    public class TestResultSummaryUtilities {
+        private const string prefix = "TestResultSummary?";
+
+        public static string ToLine(TestResultSummary testResultSummary) {
+            string line = prefix + "Name=" + testResultSummary.Name 
+                                 + "&IsSuccess=" + testResultSummary.IsSuccess
+                                 + "&IsFailure=" + testResultSummary.IsFailure
+                                 + "&IsExecuted=" + testResultSummary.IsExecuted;
+
+            // A null Message or StackTrace is omitted, so it stays null after FromLine.
+            if (testResultSummary.Message != null) {
+                line = line + "&Message=" + escapeNewLines(testResultSummary.Message);
+            }
+            if (testResultSummary.StackTrace != null) {
+                line = line + "&StackTrace=" + escapeNewLines(testResultSummary.StackTrace);
+            }
+
+            return line;
+        }
+
+        public static TestResultSummary FromLine(string line) {
+            // Any other line yields null, which the caller traces as plain output.
+            if (!line.StartsWith(prefix)) {
+                return null;
+            }
+
+            TestResultSummary testResultSummary = new TestResultSummary();
+
+            string body = line.Substring(prefix.Length);
+
+            // Values cannot carry '&' or '='. A pair lacking '=' makes items[1] throw.
+            string[] nameValuePairs = body.Split("&".ToCharArray());
+            foreach(string nameValuePair in nameValuePairs) {
+                string[] items = nameValuePair.Split("=".ToCharArray());
+
+                string name = items[0];
+                string value = items[1];
+
+                // Unknown names are ignored. bool.Parse accepts the "True"/"False" written by
+                // ToLine.
+                switch(name) {
+                    case "Name":
+                        testResultSummary.Name = value;
+                        break;
+                    case "IsExecuted":
+                        testResultSummary.IsExecuted = bool.Parse(value);
+                        break;
+                    case "IsSuccess":
+                        testResultSummary.IsSuccess = bool.Parse(value);
+                        break;
+                    case "IsFailure":
+                        testResultSummary.IsFailure = bool.Parse(value);
+                        break;
+                    case "Message":
+                        testResultSummary.Message = unescapeNewLines(value);
+                        break;
+                    case "StackTrace":
+                        testResultSummary.StackTrace = unescapeNewLines(value);
+                        break;
+                }
+            }
+
+            return testResultSummary;
+        }
+
+        private static string escapeNewLines(string str) {
+            // The marker keeps multi-line text on one line. Text that already contains the marker
+            // comes back as a newline.
+            return str.Replace(Environment.NewLine, "<<<NewLine>>>");
+        }
+
+        private static string unescapeNewLines(string line) {
+            return line.Replace("<<<NewLine>>>", Environment.NewLine);        
+        }
+    }
+}

@@ -37,7 +37,7 @@ namespace SilverlightExecute.TestRunner {
 
             string body = line.Substring(prefix.Length);
 
-            // Values cannot carry '&' or '='. A pair lacking '=' makes items[1] throw.
+            // Message and StackTrace carry '&' and '=' escaped. A pair lacking '=' makes items[1] throw.
             string[] nameValuePairs = body.Split("&".ToCharArray());
             foreach(string nameValuePair in nameValuePairs) {
                 string[] items = nameValuePair.Split("=".ToCharArray());
@@ -73,13 +73,13 @@ namespace SilverlightExecute.TestRunner {
         }
 
         private static string escapeNewLines(string str) {
-            // The marker keeps multi-line text on one line. Text that already contains the marker
-            // comes back as a newline.
-            return str.Replace(Environment.NewLine, "<<<NewLine>>>");
+            // The markers keep multi-line text on one line and '&' and '=' out of the pairs. Text
+            // that already contains a marker comes back as what it stands for.
+            return str.Replace(Environment.NewLine, "<<<NewLine>>>").Replace("&", "<<<And>>>").Replace("=", "<<<Equals>>>");
         }
 
         private static string unescapeNewLines(string line) {
-            return line.Replace("<<<NewLine>>>", Environment.NewLine);        
+            return line.Replace("<<<Equals>>>", "=").Replace("<<<And>>>", "&").Replace("<<<NewLine>>>", Environment.NewLine);
         }
     }
 }

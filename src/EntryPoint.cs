@@ -128,10 +128,11 @@ namespace SilverlightExecute.TestRunner {
         void documentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e) {
             try {
                 WebBrowser browser = (WebBrowser) sender;
-                exitCode = (int) browser.Document.InvokeScript("TestInvoke", new object[] { assemblyName.ToString(), cref });
+                exitCode = Convert.ToInt32(browser.Document.InvokeScript("TestInvoke", new object[] { assemblyName.ToString(), cref }));
             }
             catch (Exception exception) {
                 Trace.WriteLine(exception);
+                exitCode = -3;
             }
 
             // Reached even after a script failure, so the message loop in Execute ends once the

@@ -13,7 +13,7 @@ namespace SilverlightExecute.TestRunner {
     /// </summary>
     public class SilverlightTestRunner : ITestRunner, IDynamicTestRunner {
         public void Abort() {
-            throw new Exception("The method or operation is not implemented.");
+            process.Kill();
         }
 
         public TestRunResult Run(ITestListener testListener, 
@@ -33,7 +33,7 @@ namespace SilverlightExecute.TestRunner {
             // and the test path second.
             startInfo.Arguments = "\"" + assemblyPath + "\" \"" + testPath + "\"";
 
-            Process process = Process.Start(startInfo);
+            process = Process.Start(startInfo);
 
             // Both pipes are drained on their own threads before WaitForExit, so the child never
             // blocks on a full pipe buffer.
@@ -154,5 +154,7 @@ namespace SilverlightExecute.TestRunner {
                 }
             }
         }
+
+        private Process process;
     }
 }

@@ -40,15 +40,16 @@ namespace SilverlightExecute.TestRunner {
             // The name is scoped by the type's namespace, so "Page.xaml" resolves to
             // "SilverlightExecute.TestRunner.Page.xaml".
             Stream stream = type.Assembly.GetManifestResourceStream(type, resourceName);
-            StreamReader sr = new StreamReader(stream);
-            return sr.ReadToEnd();
+            using (StreamReader sr = new StreamReader(stream)) {
+                return sr.ReadToEnd();
+            }
         }
 
         internal static void Copy(Type type, string resourceName, string path) {
-            Stream stream = type.Assembly.GetManifestResourceStream(type, resourceName);
             byte[] buffer = new Byte[1024];
 
             // FileMode.Create overwrites any file already at the path.
+            using (Stream stream = type.Assembly.GetManifestResourceStream(type, resourceName))
             using(FileStream fs = new FileStream(path, FileMode.Create)) {
                 while (true) {
                     int bytes = stream.Read(buffer, 0, buffer.Length);
@@ -128,7 +129,7 @@ namespace SilverlightExecute.TestRunner {
         void documentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e) {
             try {
                 WebBrowser browser = (WebBrowser) sender;
-                exitCode = Convert.ToInt32(browser.Document.InvokeScript("TestInvoke", new object[] { assemblyName.ToString(), cref }));
+                exitCode = int.Parse(browser.Document.InvokeScript("TestInvoke", new object[] { assemblyName.ToString(), cref }).ToString());
             }
             catch (Exception exception) {
                 Trace.WriteLine(exception);

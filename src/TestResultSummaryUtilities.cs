@@ -75,11 +75,11 @@ namespace SilverlightExecute.TestRunner {
         private static string escapeNewLines(string str) {
             // The markers keep multi-line text on one line and '&' and '=' out of the pairs. Text
             // that already contains a marker comes back as what it stands for.
-            return str.Replace(Environment.NewLine, "<<<NewLine>>>").Replace("&", "<<<And>>>").Replace("=", "<<<Equals>>>");
+            return str.Replace("\r", "<<<Return>>>").Replace("\n", "<<<NewLine>>>").Replace("&", "<<<And>>>").Replace("=", "<<<Equals>>>");
         }
 
         private static string unescapeNewLines(string line) {
-            return line.Replace("<<<Equals>>>", "=").Replace("<<<And>>>", "&").Replace("<<<NewLine>>>", Environment.NewLine);
+            return line.Replace("<<<Equals>>>", "=").Replace("<<<And>>>", "&").Replace("<<<NewLine>>>", "\n").Replace("<<<Return>>>", "\r");
         }
     }
 }

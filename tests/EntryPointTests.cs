@@ -29,6 +29,13 @@ namespace SilverlightExecute.TestRunner.Tests {
         }
 
         [Fact]
+        public void FailingPageScriptExitsNonzero() {
+            string output, error;
+            // The apostrophe ends the string that the browser evaluates, so the script throws.
+            Assert.NotEqual(0, run(sample + " \"M:T.M'\"", out output, out error));
+        }
+
+        [Fact]
         public void BadArgumentsExitOneWithTheirMessage() {
             string output, error;
             Assert.Equal(1, run("", out output, out error));

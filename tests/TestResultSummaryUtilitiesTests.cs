@@ -1,4 +1,4 @@
-using System;
+using System.IO;
 using TestDriven.TestRunner.Framework;
 using Xunit;
 
@@ -10,12 +10,12 @@ namespace SilverlightExecute.TestRunner.Tests {
             summary.Name = "M:Samples.Fail";
             summary.IsExecuted = true;
             summary.IsFailure = true;
-            summary.Message = "a & b" + Environment.NewLine + "x = 1";
+            summary.Message = "a & b\r\nx = 1\n";
 
             string line = TestResultSummaryUtilities.ToLine(summary);
             TestResultSummary back = TestResultSummaryUtilities.FromLine(line);
 
-            Assert.DoesNotContain(Environment.NewLine, line);
+            Assert.Equal(line, new StringReader(line).ReadLine());
             Assert.Equal("M:Samples.Fail", back.Name);
             Assert.True(back.IsExecuted);
             Assert.False(back.IsSuccess);

@@ -18,10 +18,10 @@ namespace SilverlightExecute.TestRunner {
 
             // A null Message or StackTrace is omitted, so it stays null after FromLine.
             if (testResultSummary.Message != null) {
-                line = line + "&Message=" + escapeNewLines(testResultSummary.Message);
+                line = line + "&Message=" + escapeValue(testResultSummary.Message);
             }
             if (testResultSummary.StackTrace != null) {
-                line = line + "&StackTrace=" + escapeNewLines(testResultSummary.StackTrace);
+                line = line + "&StackTrace=" + escapeValue(testResultSummary.StackTrace);
             }
 
             return line;
@@ -61,10 +61,10 @@ namespace SilverlightExecute.TestRunner {
                         testResultSummary.IsFailure = bool.Parse(value);
                         break;
                     case "Message":
-                        testResultSummary.Message = unescapeNewLines(value);
+                        testResultSummary.Message = unescapeValue(value);
                         break;
                     case "StackTrace":
-                        testResultSummary.StackTrace = unescapeNewLines(value);
+                        testResultSummary.StackTrace = unescapeValue(value);
                         break;
                 }
             }
@@ -72,14 +72,14 @@ namespace SilverlightExecute.TestRunner {
             return testResultSummary;
         }
 
-        private static string escapeNewLines(string str) {
+        private static string escapeValue(string str) {
             // The markers keep multi-line text on one line and '&' and '=' out of the pairs. Text
             // that already contains a marker comes back as what it stands for.
             return str.Replace("\r", "<<<Return>>>").Replace("\n", "<<<NewLine>>>").Replace("&", "<<<And>>>").Replace("=", "<<<Equals>>>");
         }
 
-        private static string unescapeNewLines(string line) {
-            return line.Replace("<<<Equals>>>", "=").Replace("<<<And>>>", "&").Replace("<<<NewLine>>>", "\n").Replace("<<<Return>>>", "\r");
+        private static string unescapeValue(string value) {
+            return value.Replace("<<<Equals>>>", "=").Replace("<<<And>>>", "&").Replace("<<<NewLine>>>", "\n").Replace("<<<Return>>>", "\r");
         }
     }
 }
